@@ -20,6 +20,7 @@ using System.Windows.Threading;
 using System.Xml.Serialization;
 using Lib_CFaceDetect;
 using LibParamInfo;
+using ParameterInfo = LibParamInfo.ParameterInfo;
 
 namespace PersonRegist
 {
