@@ -143,10 +143,7 @@ namespace PersonRegist
 				ud.AddMessage(detail, false);
 			}
 			ud.okButton.Content = buttonText;
-			if (owner != null && owner.IsVisible)
-			{
-				ud.Owner = owner;
-			}
+			ud.Owner = owner;
 			ud.ShowDialog();
 		}
 	}
