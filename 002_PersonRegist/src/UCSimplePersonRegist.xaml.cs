@@ -747,9 +747,10 @@ namespace PersonRegist
 				string fpath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 				string fname = Path.Combine(fpath, SAVE_INFO_FILENAME);
 				XmlSerializer serializer = new XmlSerializer(typeof(SimplePRegInfo));
-				StreamReader sr = new StreamReader(fname, new System.Text.UTF8Encoding(false));
-				m_simpleInfo = (SimplePRegInfo)serializer.Deserialize(sr);
-				sr.Close();
+				using (StreamReader sr = new StreamReader(fname, new System.Text.UTF8Encoding(false)))
+				{
+					m_simpleInfo = (SimplePRegInfo)serializer.Deserialize(sr);
+				}
 				return m_simpleInfo;
 			}
 			catch (Exception ex)
@@ -916,15 +917,16 @@ namespace PersonRegist
 				}
 
 
-				FileStream fs = File.OpenRead(fileName);
 				BitmapImage bitmap = new BitmapImage();
-				bitmap.BeginInit();
-				// OnLoad decodes the whole file during EndInit. This lets the stream be closed at
-				// once and the temp file be deleted in ExecSnapShot's finally block.
-				bitmap.CacheOption = BitmapCacheOption.OnLoad;
-				bitmap.StreamSource = fs;
-				bitmap.EndInit();
-				fs.Close();
+				using (FileStream fs = File.OpenRead(fileName))
+				{
+					bitmap.BeginInit();
+					// OnLoad decodes the whole file during EndInit. This lets the stream be closed at
+					// once and the temp file be deleted in ExecSnapShot's finally block.
+					bitmap.CacheOption = BitmapCacheOption.OnLoad;
+					bitmap.StreamSource = fs;
+					bitmap.EndInit();
+				}
 
 				if (bitmap.CanFreeze)
 					bitmap.Freeze();
@@ -1384,68 +1386,74 @@ namespace PersonRegist
 					errflag = false;
 					ret = "";
 					errmsg = "";
-					foreach (XmlConfig.ServerInfo s in XmlConfig.GetAllServer())
+					try
 					{
-						// サーババージョンを求める
-						int	nEntrServerVersion = CommonUtil.GetServerVersion(s.IpAddr, s.Port);
-						// Servers whose version cannot be read are skipped. If every server is
-						// skipped, errmsg stays empty and the failure branch below is taken.
-						if (nEntrServerVersion == 0)
+						foreach (XmlConfig.ServerInfo s in XmlConfig.GetAllServer())
 						{
-							// サーババージョンを取得できない場合はスキップする
-							continue;
-						}
-						// CommonUtil.FMUnitVersion is shared state. It is switched per server and
-						// restored after the loop, so the rest of the screen sees the original
-						// value.
-						CommonUtil.FMUnitVersion = nEntrServerVersion;
-
-						// サーババージョン単位に処理を分岐
-						if (nEntrServerVersion >= 600)
-						{
-							jsonObj = imgregV6;
-						}
-						else if (nEntrServerVersion >= 500)
-						{
-							jsonObj = imgregV5;
-						}
-						else if (nEntrServerVersion >= 400)
-						{
-							jsonObj = imgregV4;
-						}
-						else
-						{
-							jsonObj = imgregV;
-						}
-						// サーバ別のURLを求める
-						string url = CommonUtil.GetInterfaceUrl(ParameterInfo.KEY2_REGISTER_IMG2, s.IpAddr, s.Port);
-
-						InterfaceHeader temp = new InterfaceHeader();
-						ret = jsonUtil.PostJson(url, jsonObj, temp);
-						// Any NG reply marks the whole registration as failed. The header keeps
-						// the status and error code of the last NG server.
-						if (FaceMatchingConst.RES_NG == temp.XStatus[0])
-						{
-							errflag = true;
-							// エラー情報を保持する
-							try
+							// サーババージョンを求める
+							int	nEntrServerVersion = CommonUtil.GetServerVersion(s.IpAddr, s.Port);
+							// Servers whose version cannot be read are skipped. If every server is
+							// skipped, errmsg stays empty and the failure branch below is taken.
+							if (nEntrServerVersion == 0)
 							{
-								if (temp.XStatus != null)
-									header.XStatus = new string[] { temp.XStatus[0] };
-
-								if (temp.XErrorCode != null)
-									header.XErrorCode = new string[] { temp.XErrorCode[0] };
+								// サーババージョンを取得できない場合はスキップする
+								continue;
 							}
-							catch { }
-						}
-						else if ("" == errmsg)
-						{
-							// errmsg holds the first non-NG reply and is used only as a flag.
-							// Success needs at least one such reply and no NG reply.
-							errmsg = ret; // １件目の応答のみを保持する
+							// CommonUtil.FMUnitVersion is shared state. It is switched per server and
+							// restored after the loop, so the rest of the screen sees the original
+							// value.
+							CommonUtil.FMUnitVersion = nEntrServerVersion;
+
+							// サーババージョン単位に処理を分岐
+							if (nEntrServerVersion >= 600)
+							{
+								jsonObj = imgregV6;
+							}
+							else if (nEntrServerVersion >= 500)
+							{
+								jsonObj = imgregV5;
+							}
+							else if (nEntrServerVersion >= 400)
+							{
+								jsonObj = imgregV4;
+							}
+							else
+							{
+								jsonObj = imgregV;
+							}
+							// サーバ別のURLを求める
+							string url = CommonUtil.GetInterfaceUrl(ParameterInfo.KEY2_REGISTER_IMG2, s.IpAddr, s.Port);
+
+							InterfaceHeader temp = new InterfaceHeader();
+							ret = jsonUtil.PostJson(url, jsonObj, temp);
+							// Any NG reply marks the whole registration as failed. The header keeps
+							// the status and error code of the last NG server.
+							if (FaceMatchingConst.RES_NG == temp.XStatus[0])
+							{
+								errflag = true;
+								// エラー情報を保持する
+								try
+								{
+									if (temp.XStatus != null)
+										header.XStatus = new string[] { temp.XStatus[0] };
+
+									if (temp.XErrorCode != null)
+										header.XErrorCode = new string[] { temp.XErrorCode[0] };
+								}
+								catch { }
+							}
+							else if ("" == errmsg)
+							{
+								// errmsg holds the first non-NG reply and is used only as a flag.
+								// Success needs at least one such reply and no NG reply.
+								errmsg = ret; // １件目の応答のみを保持する
+							}
 						}
 					}
-					CommonUtil.FMUnitVersion = tmpFMUnitVersion;
+					finally
+					{
+						CommonUtil.FMUnitVersion = tmpFMUnitVersion;
+					}
 				}
 
 				Mouse.OverrideCursor = null; // 元に戻す
@@ -1795,45 +1803,51 @@ namespace PersonRegist
 			int tmpFMUnitVersion = CommonUtil.FMUnitVersion;
 			UCRegistFaceImage.SERVER_STATUS retStatus = UCRegistFaceImage.SERVER_STATUS.SERVER_OK;
 			// 保存済み全サーバに対して確認する
-			foreach (XmlConfig.ServerInfo s in XmlConfig.GetAllServer())
+			try
 			{
-				// サーババージョンを求める
-				CommonUtil.FMUnitVersion = (int)CommonUtil.GetServerVersion(s.IpAddr, s.Port);
-				//登録数取得URLを生成
-				string url = CommonUtil.GetInterfaceUrl(ParameterInfo.KEY2_GET_REGISTERED_IMG2, s.IpAddr, s.Port);
-				string typ = "2";
-				//登録者一覧要求
-				string reqJson = jsonUtil.CreateJsonForRegistFaceList(typ, 0);
-				string ret = jsonUtil.PostJson(url, reqJson, header);
-				dynamic temp = jsonUtil.JsonToDynamicData(ret);
-				// The first unreachable or full server ends the loop. The shared header then holds
-				// that server's status.
-				if (FaceMatchingConst.RES_OK != header.XStatus[0])
+				foreach (XmlConfig.ServerInfo s in XmlConfig.GetAllServer())
 				{
-					// ユニットに接続できない
-					retStatus = UCRegistFaceImage.SERVER_STATUS.DISCONNECT;
-					break;
-				}
+					// サーババージョンを求める
+					CommonUtil.FMUnitVersion = (int)CommonUtil.GetServerVersion(s.IpAddr, s.Port);
+					//登録数取得URLを生成
+					string url = CommonUtil.GetInterfaceUrl(ParameterInfo.KEY2_GET_REGISTERED_IMG2, s.IpAddr, s.Port);
+					string typ = "2";
+					//登録者一覧要求
+					string reqJson = jsonUtil.CreateJsonForRegistFaceList(typ, 0);
+					string ret = jsonUtil.PostJson(url, reqJson, header);
+					dynamic temp = jsonUtil.JsonToDynamicData(ret);
+					// The first unreachable or full server ends the loop. The shared header then holds
+					// that server's status.
+					if (FaceMatchingConst.RES_OK != header.XStatus[0])
+					{
+						// ユニットに接続できない
+						retStatus = UCRegistFaceImage.SERVER_STATUS.DISCONNECT;
+						break;
+					}
 
-				string	strDataCount = temp.data_count;
-				// int.Parse throws when data_count is missing or not numeric. The exception
-				// reaches addButton_Click's catch block.
-				int	nvbuf = int.Parse(strDataCount);
-				// A server is refused when its current count plus this one person would exceed
-				// MaxRegist. For example, 999 registered with a maximum of 1000 still passes.
-				int	rbuf = nvbuf + 1;	// 登録した場合の登録数（登録数+1）
+					string	strDataCount = temp.data_count;
+					// int.Parse throws when data_count is missing or not numeric. The exception
+					// reaches addButton_Click's catch block.
+					int	nvbuf = int.Parse(strDataCount);
+					// A server is refused when its current count plus this one person would exceed
+					// MaxRegist. For example, 999 registered with a maximum of 1000 still passes.
+					int	rbuf = nvbuf + 1;	// 登録した場合の登録数（登録数+1）
 
-				//登録最大数取得
-				string max = CommonUtil.MaxRegist();
-				int victory = int.Parse(max);
-				if (rbuf > victory)
-				{
-					//登録最大数
-					retStatus = UCRegistFaceImage.SERVER_STATUS.REGIST_MAX;
-					break;
+					//登録最大数取得
+					string max = CommonUtil.MaxRegist();
+					int victory = int.Parse(max);
+					if (rbuf > victory)
+					{
+						//登録最大数
+						retStatus = UCRegistFaceImage.SERVER_STATUS.REGIST_MAX;
+						break;
+					}
 				}
 			}
-			CommonUtil.FMUnitVersion = tmpFMUnitVersion;
+			finally
+			{
+				CommonUtil.FMUnitVersion = tmpFMUnitVersion;
+			}
 
 			return retStatus;
 		}
