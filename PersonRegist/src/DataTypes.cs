@@ -73,7 +73,7 @@ namespace PersonRegist
 	/// </summary>
 	public class RegImageCond
 	{
-		public string rtAlearmMatchingInfoId;
+		public string rtAlarmMatchingInfoId;
 		public string matching_list_id;
 		public string lastName;
 		public string firstName;

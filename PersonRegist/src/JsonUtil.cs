@@ -128,7 +128,7 @@ namespace PersonRegist
 			foreach (RegImageCond cond in list)
 			{
 				Dictionary<string, object> p = new Dictionary<string, object>();
-				p["rt_alarm_matching_info_id"] = cond.rtAlearmMatchingInfoId;
+				p["rt_alarm_matching_info_id"] = cond.rtAlarmMatchingInfoId;
 				p["matching_list_id"] = cond.matching_list_id;
 				p["last_name"] = cond.lastName;
 				p["first_name"] = cond.firstName;

@@ -271,7 +271,7 @@ namespace PersonRegist
 			firstNameTB.Text = Properties.Resources.STR_SMPREG_DEFAULT_FIRSTNAME;
 			int hour = CommonUtil.GetAsInt("VaridityPeriodHours");
 			// A validity period of zero or less starts with no expiry. The calendar still gets a
-			// date from UpdateVaridityPeriodHouts.
+			// date from UpdateVaridityPeriodHours.
 			if (hour <= 0)
 			{
 				checkboxExpireDate.IsChecked = false;
@@ -280,14 +280,14 @@ namespace PersonRegist
 			{
 				checkboxExpireDate.IsChecked = true;
 			}
-			UpdateVaridityPeriodHouts();
+			UpdateVaridityPeriodHours();
 			radioDeleteTypeDelete.IsChecked = true;
 			remarksTB.Text = string.Empty;
 
 		}
 
 
-		private void UpdateVaridityPeriodHouts()
+		private void UpdateVaridityPeriodHours()
 		{
 			int hour = CommonUtil.GetAsInt("VaridityPeriodHours");
 			if (hour == 0)
@@ -485,16 +485,16 @@ namespace PersonRegist
 					{
 						IEnumerable<SaveArea> resultArr = _allarea.Where(x => x.s_area_id == id);
 
-						foreach(SaveArea erea in resultArr)
+						foreach(SaveArea area in resultArr)
 						{
 							areaidlist.Add(
 									new SaveArea
 									{
-										s_area_id = erea.s_area_id,
-										s_area_name = erea.s_area_name,
-										s_area_order_no = erea.s_area_order_no,
-										s_area_regist = erea.s_area_regist,
-										s_area_unregist = erea.s_area_unregist
+										s_area_id = area.s_area_id,
+										s_area_name = area.s_area_name,
+										s_area_order_no = area.s_area_order_no,
+										s_area_regist = area.s_area_regist,
+										s_area_unregist = area.s_area_unregist
 									}
 								);
 						}
@@ -686,9 +686,9 @@ namespace PersonRegist
 			// The area list is refreshed from the check boxes before it is read.
 			this.ucAreaSel.UpdateCheckStatus();
 
-			foreach (SaveArea erea in ucAreaSel.setarealist)
+			foreach (SaveArea area in ucAreaSel.setarealist)
 			{
-				selAreaIdList.Add(erea.s_area_id);
+				selAreaIdList.Add(area.s_area_id);
 			}
 
 			if (this.ComboCategory.SelectedIndex >= 0)
@@ -1199,15 +1199,15 @@ namespace PersonRegist
 
 				for (i = 0; i < collectionCount; i++)
 				{
-					Border boder = borders[i];
+					Border border = borders[i];
 					if (i == selectedindex)
-						boder.BorderBrush = Brushes.Lime;
+						border.BorderBrush = Brushes.Lime;
 					else
-						boder.BorderBrush = Brushes.White;
+						border.BorderBrush = Brushes.White;
 
 					pictureList.SelectionChanged -= pictureList_SelectionChanged;
 					pictureList.Items.RemoveAt(i);
-					pictureList.Items.Insert(i, boder);
+					pictureList.Items.Insert(i, border);
 					pictureList.SelectionChanged += pictureList_SelectionChanged;
 				}
 
@@ -1226,7 +1226,7 @@ namespace PersonRegist
 					ShowEvaluation();
 
 					// 有効期限日を更新する
-					UpdateVaridityPeriodHouts();
+					UpdateVaridityPeriodHours();
 
 					// 名前欄にフォーカスを移す
 					try
@@ -1526,7 +1526,7 @@ namespace PersonRegist
 				RegImageCond obj = new RegImageCond();
 				// IDs are built from the first adapter's physical address plus the local time down
 				// to milliseconds. The per-face key appends ":0" for the single face sent.
-				obj.rtAlearmMatchingInfoId = GetMacAddress() + ":" + DateTime.Now.ToString("yyyyMMddHHmmssfff", CultureInfo.InvariantCulture);
+				obj.rtAlarmMatchingInfoId = GetMacAddress() + ":" + DateTime.Now.ToString("yyyyMMddHHmmssfff", CultureInfo.InvariantCulture);
 				obj.matching_list_id = GetMacAddress() + ":" + DateTime.Now.ToString("yyyyMMddHHmmssfff", CultureInfo.InvariantCulture);
 				newRtAlarmMatchingInfoId = obj.matching_list_id + ":" + "0";		// 顔毎の個別キー
 				obj.lastName = ""; //NULL回避、使用しない
@@ -1549,9 +1549,9 @@ namespace PersonRegist
 
 				// エリア指定
 				List<int> areaidlist = new List<int>();
-				foreach (SaveArea erea in ucAreaSel.setarealist)
+				foreach (SaveArea area in ucAreaSel.setarealist)
 				{
-					areaidlist.Add(erea.s_area_id);
+					areaidlist.Add(area.s_area_id);
 				}
 				obj.areagroup = areaidlist;
 
@@ -1679,7 +1679,7 @@ namespace PersonRegist
 							register.remarks = CryptgraphyAES.Decrypt(register.remarks, ekey);
 						}
 					}
-					obj.rtAlearmMatchingInfoId = data.rt_alarm_matching_info_id;
+					obj.rtAlarmMatchingInfoId = data.rt_alarm_matching_info_id;
 					obj.matching_list_id = (string)register.matching_list_id;
 					obj.lastName = (string)register.last_name;
 					string str = string.IsNullOrEmpty(this.firstNameTB.Text) ? "" : this.firstNameTB.Text;
@@ -1748,9 +1748,9 @@ namespace PersonRegist
 
 					//エリア指定
 					List<int> areaidlist = new List<int>();
-					foreach (SaveArea erea in ucAreaSel.setarealist)
+					foreach (SaveArea area in ucAreaSel.setarealist)
 					{
-						areaidlist.Add(erea.s_area_id);
+						areaidlist.Add(area.s_area_id);
 					}
 					obj.areagroup = areaidlist;
 
@@ -2108,16 +2108,16 @@ namespace PersonRegist
 			{
 				var resultArr = _allarea.Where(x => x.s_area_id == areaid);
 
-				foreach (SaveArea erea in resultArr)
+				foreach (SaveArea area in resultArr)
 				{
 					areaidlist.Add(
 							new SaveArea
 							{
-								s_area_id = erea.s_area_id,
-								s_area_name = erea.s_area_name,
-								s_area_order_no = erea.s_area_order_no,
-								s_area_regist = erea.s_area_regist,
-								s_area_unregist = erea.s_area_unregist
+								s_area_id = area.s_area_id,
+								s_area_name = area.s_area_name,
+								s_area_order_no = area.s_area_order_no,
+								s_area_regist = area.s_area_regist,
+								s_area_unregist = area.s_area_unregist
 							}
 						);
 				}

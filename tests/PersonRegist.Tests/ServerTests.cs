@@ -44,7 +44,7 @@ namespace PersonRegist.Tests
 			RegFaces face = new RegFaces { rtAlarmMatchingInfoId = id + ":0", imgId = "0" };
 			return new RegImageCond
 			{
-				rtAlearmMatchingInfoId = id, matching_list_id = id, lastName = "", firstName = name, age = "", sex = "-1",
+				rtAlarmMatchingInfoId = id, matching_list_id = id, lastName = "", firstName = name, age = "", sex = "-1",
 				remarks = remarks, category = "1", areagroup = areas, display_status = "1", sensitivity = "850",
 				registrationStatus = "0", matchingStatus = "0", faces = new ArrayList { face },
 				expire_date = expire, delete_type_flg = "2"
