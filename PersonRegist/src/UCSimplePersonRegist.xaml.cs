@@ -900,7 +900,7 @@ namespace PersonRegist
 				cfc.Dispose();
 
 				FaceDataList facedatalist = new FaceDataList(detectInfoList, nCnt);
-				int	nize = facedatalist.Count;
+				int	slotCount = facedatalist.Count;
 
 				// 検出した顔の数
 				int facecount = facedatalist.Count;
@@ -911,9 +911,9 @@ namespace PersonRegist
 
 				// At least MinPictureNum slots are always built, so the strip keeps its fixed
 				// width when fewer faces are found.
-				if (nize < MinPictureNum)
+				if (slotCount < MinPictureNum)
 				{
-					nize = MinPictureNum;
+					slotCount = MinPictureNum;
 				}
 
 
@@ -931,14 +931,14 @@ namespace PersonRegist
 				if (bitmap.CanFreeze)
 					bitmap.Freeze();
 
-				this.images = new ImageSource[nize];
-				this.borders = new Border[nize];
-				this.detectFacePoses = new Rect[nize];
+				this.images = new ImageSource[slotCount];
+				this.borders = new Border[slotCount];
+				this.detectFacePoses = new Rect[slotCount];
 
 				// The images, borders, detectFacePoses and eye arrays are all indexed by slot and
 				// must stay the same length as pictureList.Items.
-				this.eye = new RegEye[nize];
-				for (int i = 0; i < nize; i++)
+				this.eye = new RegEye[slotCount];
+				for (int i = 0; i < slotCount; i++)
 				{
 					this.eye[i] = new RegEye();
 				}
@@ -946,7 +946,7 @@ namespace PersonRegist
 				pictureList.Items.Clear();
 				this.pictureListIndex = -1;
 
-				for (int i = 0; i < nize; i++)
+				for (int i = 0; i < slotCount; i++)
 				{
 					Border border = new Border();
 					border.Height = FACE_LIST_SIZE;
@@ -1105,7 +1105,7 @@ namespace PersonRegist
 
 				// A horizontal scrollbar is shown only when there are more than five slots,
 				// because up to five fit the strip.
-				if (nize <= 5)
+				if (slotCount <= 5)
 				{
 					ScrollViewer.SetHorizontalScrollBarVisibility(pictureList, ScrollBarVisibility.Hidden);
 				}
@@ -1113,7 +1113,7 @@ namespace PersonRegist
 				{
 					ScrollViewer.SetHorizontalScrollBarVisibility(pictureList, ScrollBarVisibility.Visible);
 				}
-				if (nize <= 0)
+				if (slotCount <= 0)
 					return false;
 			}
 			catch (Exception e)
@@ -1245,10 +1245,10 @@ namespace PersonRegist
 
 		private void ShowEvaluation()
 		{
-			int fSimpleRegistDetect = CommonUtil.GetAsInt("SimpleRegistEvaluation");
+			int fSimpleRegistEvaluation = CommonUtil.GetAsInt("SimpleRegistEvaluation");
 			// The evaluation dialog runs only when SimpleRegistEvaluation is 1. It has no cancel,
 			// and its eye positions replace the detected ones.
-			if (fSimpleRegistDetect == 1)
+			if (fSimpleRegistEvaluation == 1)
 			{
 				UCRegistFaceImageEvaluation win = new UCRegistFaceImageEvaluation();
 				win.imgSrc = images[pictureListIndex];
@@ -1828,15 +1828,14 @@ namespace PersonRegist
 					string	strDataCount = temp.data_count;
 					// int.Parse throws when data_count is missing or not numeric. The exception
 					// reaches addButton_Click's catch block.
-					int	nvbuf = int.Parse(strDataCount);
+					int	registCount = int.Parse(strDataCount);
 					// A server is refused when its current count plus this one person would exceed
 					// MaxRegist. For example, 999 registered with a maximum of 1000 still passes.
-					int	rbuf = nvbuf + 1;	// 登録した場合の登録数（登録数+1）
+					int	newRegistCount = registCount + 1;	// 登録した場合の登録数（登録数+1）
 
 					//登録最大数取得
-					string max = CommonUtil.MaxRegist();
-					int victory = int.Parse(max);
-					if (rbuf > victory)
+					int maxRegist = int.Parse(CommonUtil.MaxRegist());
+					if (newRegistCount > maxRegist)
 					{
 						//登録最大数
 						retStatus = UCRegistFaceImage.SERVER_STATUS.REGIST_MAX;
