@@ -561,7 +561,7 @@ namespace PersonRegist
 
 				Lib_CFaceDetect.CFaceDetect objCFaceDetect = new Lib_CFaceDetect.CFaceDetect();
 				int	nLongSide = CommonUtil.GetAsInt("FaceDetectMaxSize");
-				bool bret = objCFaceDetect.init(nLongSide, nLongSide);
+				objCFaceDetect.init(nLongSide, nLongSide);
 				objCFaceDetect.Dispose();
 			}
 			catch
@@ -893,7 +893,7 @@ namespace PersonRegist
 
 				CFaceDetect cfc = new CFaceDetect();
 				int	nLongSide = CommonUtil.GetAsInt("FaceDetectMaxSize");
-				bool	bInitRet = cfc.init(nLongSide, nLongSide);
+				cfc.init(nLongSide, nLongSide);
 
 				// 顔検出実行
 				cfc.ExecDetect(fileName, ref nCnt, detectInfoList, 1, 640);
@@ -972,8 +972,8 @@ namespace PersonRegist
 						// For example, 20 with a 100×100 face at (200,150) gives a gap of 20 and a
 						// 140×140 crop at (180,130).
 						double dRatio = ((double)FaceExcessRatio) / 100;
-						double dGapW = (Math.Ceiling(dRatio * (double)facedatalist[i].W));			// 顔からのはみ出し領域幅
-						double dGapH = (Math.Ceiling(dRatio * (double)facedatalist[i].H));			// 顔からのはみ出し領域高さ
+						double dGapW = (Math.Ceiling(dRatio * facedatalist[i].W));			// 顔からのはみ出し領域幅
+						double dGapH = (Math.Ceiling(dRatio * facedatalist[i].H));			// 顔からのはみ出し領域高さ
 						int nSrcX = (facedatalist[i].X - (int)dGapW);							// 切り取り枠サイズ（X）
 						int nSrcY = (facedatalist[i].Y - (int)dGapH);							// 切り取り枠サイズ（Y）
 						int nSrcW = facedatalist[i].W + ((int)dGapW * 2);						// 切り取り枠サイズ（W）
@@ -1105,7 +1105,7 @@ namespace PersonRegist
 
 				// A horizontal scrollbar is shown only when there are more than five slots,
 				// because up to five fit the strip.
-				if (slotCount <= 5)
+				if (slotCount <= MinPictureNum)
 				{
 					ScrollViewer.SetHorizontalScrollBarVisibility(pictureList, ScrollBarVisibility.Hidden);
 				}
@@ -1559,7 +1559,7 @@ namespace PersonRegist
 
 				double threshold = CommonUtil.GetAsDouble("AlarmSensitivity");
 				// AlarmSensitivity is sent scaled by 1000. For example, 0.85 is sent as "850".
-				obj.sensitivity = (threshold * (double)1000).ToString();			//類似度のしきい値
+				obj.sensitivity = (threshold * 1000).ToString();			//類似度のしきい値
 
 				obj.registrationStatus = "0";
 				obj.matchingStatus = "0";
@@ -1808,7 +1808,7 @@ namespace PersonRegist
 				foreach (XmlConfig.ServerInfo s in XmlConfig.GetAllServer())
 				{
 					// サーババージョンを求める
-					CommonUtil.FMUnitVersion = (int)CommonUtil.GetServerVersion(s.IpAddr, s.Port);
+					CommonUtil.FMUnitVersion = CommonUtil.GetServerVersion(s.IpAddr, s.Port);
 					//登録数取得URLを生成
 					string url = CommonUtil.GetInterfaceUrl(ParameterInfo.KEY2_GET_REGISTERED_IMG2, s.IpAddr, s.Port);
 					string typ = "2";
@@ -2296,7 +2296,7 @@ namespace PersonRegist
 		private void applyPortSSLButton_Click(object sender, RoutedEventArgs e)
 		{
 			applyCamPortSSLButton.IsEnabled = false;
-			bool SSL = (checkCameraSSL.IsChecked == true) ? true : false;
+			bool SSL = checkCameraSSL.IsChecked == true;
 			int port = CommonUtil.GetInt(tboxCamPort.Text, 0);
 			// A port of zero or less, or one that is not numeric, falls back to 443 or 80
 			// depending on SSL.
